@@ -36,6 +36,7 @@ namespace HydraCompanySetting
         private static string url = String.Empty;
         private static string adminconsoleserver = String.Empty;
         private static string staticfileserver = String.Empty;
+        private static string echoserver = String.Empty;
 
         public static void logIt(string s)
         {
@@ -257,6 +258,11 @@ namespace HydraCompanySetting
                 if (!string.IsNullOrEmpty(staticfileserver))
                 {
                     settingDict.Add("staticfileserver", staticfileserver);
+                }
+                echoserver = configFile.GetString("config", "echoserver", "");
+                if (!string.IsNullOrEmpty(echoserver))
+                {
+                    settingDict.Add("echoserver", echoserver);
                 }
             }
             catch (Exception ex)
@@ -622,6 +628,10 @@ namespace HydraCompanySetting
             try
             {
                 string serverString = "https://srv1.echo-service.example/echosrv/echo/";
+                if (!string.IsNullOrEmpty(echoserver))
+                {
+                    serverString = echoserver;
+                }
                 string resultString = WebRequestStartGet(serverString,"");
                 if (resultString != null)
                 {
