@@ -703,7 +703,7 @@ namespace HydraCompanySetting
                 if (url.ToLower().StartsWith("https"))
                 {
                     ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => errors == SslPolicyErrors.None;
-                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                 }
             
