@@ -315,10 +315,10 @@ namespace HydraCompanySetting
 
 
 
-                JObject commonsettingJson = (JObject)jsonOject["settings"];
-                if (commonsettingJson != null)
+                JObject settingsJson = (JObject)jsonOject["settings"];
+                if (settingsJson != null)
                 {
-                    IEnumerable<JToken> jToken = commonsettingJson.Children();
+                    IEnumerable<JToken> jToken = settingsJson.Children();
                     foreach (JProperty item in jToken)
                     {
                         if (item.Name.Equals("commonsetting") || item.Name.Equals("features"))
@@ -337,10 +337,10 @@ namespace HydraCompanySetting
                 }
 
                 //structure is: setting:{commonsetting:{"section1": {"key":"value", "key2":"value2"}, "section2": {"key3":"value3", "key4":"value4"}}}
-                JObject commonsettingJson1 = (JObject)jsonOject["settings"]["commonsetting"];
-                if (commonsettingJson1 != null)
+                JObject commonsettingJson = (JObject)jsonOject["settings"]["commonsetting"];
+                if (commonsettingJson != null)
                 {
-                    IEnumerable<JToken> jToken = commonsettingJson1.Children();
+                    IEnumerable<JToken> jToken = commonsettingJson.Children();
                     foreach (JProperty item in jToken)
                     {
                         Dictionary<string, string> itemDict = JsonConvert.DeserializeObject<Dictionary<string, string>>(item.Value.ToString());
@@ -360,12 +360,12 @@ namespace HydraCompanySetting
                     IEnumerable<JToken> jToken = featuresettingJson.Children();
                     foreach (JProperty item in jToken)
                     {
-                        Dictionary<string, JObject> itemJarray = JsonConvert.DeserializeObject<Dictionary<string, JObject>>(item.Value.ToString());
+                        Dictionary<string, JObject> featureSettings = JsonConvert.DeserializeObject<Dictionary<string, JObject>>(item.Value.ToString());
 
-                        foreach (var singkey in itemJarray.Keys)
+                        foreach (var singkey in featureSettings.Keys)
                         {
                             key = singkey;
-                            JObject nameValues = itemJarray[key];
+                            JObject nameValues = featureSettings[key];
                             string sectionName = nameValues["section"].ToString();
 
                             JArray jarray = (JArray)nameValues["settingvalue"];
