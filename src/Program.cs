@@ -600,14 +600,14 @@ namespace HydraCompanySetting
                 string twReportPath = System.IO.Path.Combine(envHomePath, "twReport.exe");
                 if (File.Exists(twReportPath))
                 {
-                    Process updateProc = new Process();
-                    updateProc.StartInfo.FileName = twReportPath;
-                    updateProc.StartInfo.CreateNoWindow = true;
-                    updateProc.StartInfo.Arguments = "-getmac";
-                    updateProc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                    updateProc.Start();
-                    updateProc.WaitForExit();
-                    result = updateProc.ExitCode;
+                    Process twReportProc = new Process();
+                    twReportProc.StartInfo.FileName = twReportPath;
+                    twReportProc.StartInfo.CreateNoWindow = true;
+                    twReportProc.StartInfo.Arguments = "-getmac";
+                    twReportProc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                    twReportProc.Start();
+                    twReportProc.WaitForExit();
+                    result = twReportProc.ExitCode;
                 }
 
 
