@@ -744,11 +744,11 @@ namespace HydraCompanySetting
         // get current exe version
        private static string getVersionAndTime(string str)
        {
-           string testString = string.Empty;
+           string versionAndTime = string.Empty;
            string HCSVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
            DateTime now = DateTime.Now;
-           testString = string.Format("{0} on {1} version is: {2}", str, now.ToString("yyyy/MM/dd  HH:mm:ss"), HCSVersion);
-           return testString;
+           versionAndTime = string.Format("{0} on {1} version is: {2}", str, now.ToString("yyyy/MM/dd  HH:mm:ss"), HCSVersion);
+           return versionAndTime;
        }
         //io redirect to HydraCompany.txt
        public static void redirectLog()
